@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.CodeDom.Compiler;
-using GBPVRPublic;
+using GBPVR.Public;
 
 
 
