@@ -64,6 +64,15 @@ namespace Tests {
 			return list;
 		}
 
+		// What the host stand-ins write to standard output while the action runs.
+		public static string Output(Action action) {
+			StringWriter writer = new StringWriter();
+			TextWriter old = Console.Out;
+			Console.SetOut(writer);
+			try { action(); } finally { Console.SetOut(old); }
+			return writer.ToString();
+		}
+
 		public static bool SamePixels(Image a, Image b) {
 			Bitmap x = (Bitmap)a, y = (Bitmap)b;
 			if (x.Size != y.Size) return false;
