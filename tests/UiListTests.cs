@@ -145,6 +145,18 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void IconViewForcedRedrawReplacesTheCachedElement() {
+			UiList list = MakeList(screen, 0, 3, MODE_ICON);
+			GBPVRUiElement old = At(list.GetRenderList(), 2);
+			UiList.Item item = (UiList.Item)list.getItemList()[1];
+			item.AddProperty("FORCE_RERENDER", true);
+			GBPVRUiElement fresh = At(list.GetRenderList(), 2);
+			Assert.NotSame(old, fresh);
+			Assert.False(item.properties.ContainsKey("FORCE_RERENDER"));
+			Assert.Same(fresh, At(list.GetRenderList(), 2));
+		}
+
+		[Fact]
 		public void FilmstripShowsAPreviewOfTheSelectionAndLeavesUpOrLeft() {
 			UiList list = MakeList(screen, 0, 8, MODE_FILMSTRIP);
 			ArrayList render = list.GetRenderList();
@@ -194,6 +206,17 @@ namespace Tests {
 			list.GetRenderList();
 			list.OnUiClick(new PointF(365, 225));
 			Assert.Equal(new[] { "activate E2", "activate E9", "activate E9", "activate E10", "activate E4" }, screen.calls);
+		}
+
+		[Fact]
+		public void MmcNextPageButtonIsActiveWhenTheNextPageHoldsAnEntry() {
+			Func<int, Image> nextButton = count => {
+				UiList list = MakeList(screen, 0, count, MODE_LIST);
+				list.setMMCMode(true);
+				return At(list.GetRenderList(), 10).image;
+			};
+			Assert.True(SamePixels(nextButton(12), nextButton(11)));
+			Assert.False(SamePixels(nextButton(10), nextButton(11)));
 		}
 
 		[Fact]

@@ -908,14 +908,12 @@ namespace GBPVRX2.UiSupport
 							image = skinHelper2.getNamedImage(imageName,args1);
 							cachedImage = new GBPVRUiElement("ui-list-item:"+hashCode+":"+imageName, rect, image);
 						}
-						// The key is recomputed after drawing and before a FORCE_RERENDER flag is
-						// removed from the properties. The element is then stored under the key
-						// that still includes that flag.
-						hashCode = GetHashString(args1,selected);
-
+						// A FORCE_RERENDER flag is removed before the key is recomputed, so the
+						// fresh element replaces the old one under the entry's own key.
 						if (args1.ContainsKey("FORCE_RERENDER")) {
 							args1.Remove("FORCE_RERENDER");
 						}
+						hashCode = GetHashString(args1,selected);
 
 						// add to hash for cache
 						itemUiCache[hashCode] = cachedImage;
@@ -1431,10 +1429,10 @@ namespace GBPVRX2.UiSupport
 						args["@previewImageDesc"] = "next inactive";
 						args["@previewImage"] = mmcNextInactiveImage;
 						args["@thumbnail"] = mmcNextInactiveImage;
-						// Next page is drawn active only when the next page start is less than
-						// count - 1. For example, with page start 0 and 12 entries, 10 < 11 is
-						// true.
-						if ((mmcViewVisibleIndex + 10) < (containerList.Count+itemList.Count-1)) {
+						// Next page is drawn active when MMCViewPageDown would page, that is
+						// when the next page holds an entry. For example, with page start 0 and
+						// 11 entries, 10 < 11 is true.
+						if ((mmcViewVisibleIndex + 10) < (containerList.Count+itemList.Count)) {
 							args["@previewImageDesc"] = "next active";
 							args["@previewImage"] = mmcNextActiveImage;
 							args["@thumbnail"] = mmcNextActiveImage;
