@@ -44,8 +44,7 @@ namespace GBPVR.Public {
 		}
 
 		public SizeF getNamedImageRelativeSize(string name) {
-			PointF size = parsePair(getCompositeImageNode(name), "size");
-			return new SizeF(size.X, size.Y);
+			return new SizeF(parsePair(getCompositeImageNode(name), "size"));
 		}
 
 		public Image getNamedImage(string name, Hashtable args) {
