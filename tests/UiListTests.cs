@@ -182,10 +182,18 @@ namespace Tests {
 			ArrayList render = list.GetRenderList();
 			Assert.EndsWith(":CoversViewSelectedFolder", ElementOf(render, "F0").name);
 			Assert.Equal(new RectangleF(50, 200, 110, 160), ElementOf(render, "F0").rect);
-			Assert.Equal(new RectangleF(170, 200, 110, 160), ElementOf(render, "E0").rect);
-			Assert.Null(ElementOf(render, "E4"));
+			Assert.Equal(new RectangleF(180, 200, 110, 160), ElementOf(render, "E0").rect);
+			Assert.Null(ElementOf(render, "E3"));
 			list.suggestSelectionIndex(6);
-			Assert.Equal(new RectangleF(530, 200, 110, 160), ElementOf(list.GetRenderList(), "E5").rect);
+			Assert.Equal(new RectangleF(440, 200, 110, 160), ElementOf(list.GetRenderList(), "E5").rect);
+			// One list showing both views keeps each at its own placement, in either order.
+			list.setViewMode(MODE_FILMSTRIP);
+			Assert.Equal(new RectangleF(410, 330, 110, 150), ElementOf(list.GetRenderList(), "E5").rect);
+			UiList other = MakeList(screen, 0, 6, MODE_FILMSTRIP);
+			other.suggestSelectionIndex(5);
+			Assert.Equal(new RectangleF(530, 330, 110, 150), ElementOf(other.GetRenderList(), "E5").rect);
+			other.setViewMode(MODE_COVERS);
+			Assert.Equal(new RectangleF(440, 200, 110, 160), ElementOf(other.GetRenderList(), "E5").rect);
 		}
 
 		[Fact]

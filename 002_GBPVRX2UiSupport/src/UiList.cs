@@ -286,6 +286,7 @@ namespace GBPVRX2.UiSupport
 		bool initialisedListView = false;
 		bool initialisedDetailsView = false;
 		bool initialisedFilmstripView = false;
+		bool initialisedCoversView = false;
 		/// <summary>
 		/// The ListView placement is read on the first call only. It needs loc as "x,y", plus
 		/// spacing and rows, all parsed with the invariant culture. For example, "100.5,200" gives
@@ -1156,16 +1157,19 @@ namespace GBPVRX2.UiSupport
 		}
 
 
-		// note this is not done yet. sadly.
+		/// <summary>
+		/// Covers needs loc, columns and spacing on the CoversView placement, read into its own
+		/// fields. Only the scroll window is shared with the filmstrip view.
+		/// </summary>
 		public ArrayList GetRenderListForCoversView() {
 			string placementName;
 			XmlNode placementNode;
 			string location;
 			float x,y;
 			// initialise any relevant fields
-			if (!initialisedFilmstripView) {
+			if (!initialisedCoversView) {
 				// default attributes
-				initialisedFilmstripView = true;
+				initialisedCoversView = true;
 				placementName = "/settings/Placements/Placement[@name=\"CoversView\"]";
 				Logger.Verbose("loading " + placementName);
 				placementNode = skinDocument.SelectSingleNode(placementName);
@@ -1173,11 +1177,11 @@ namespace GBPVRX2.UiSupport
 				location = placementNode.Attributes.GetNamedItem("loc").InnerText;
 				x = Single.Parse(location.Substring(0, location.IndexOf(",")).Trim(),global::System.Globalization.NumberFormatInfo.InvariantInfo);
 				y = Single.Parse(location.Substring(location.IndexOf(",")+1).Trim(),global::System.Globalization.NumberFormatInfo.InvariantInfo);
-				filmstripViewLocation = new PointF(x, y);
+				coversViewLocation = new PointF(x, y);
 				
-				filmstripColumns = Int32.Parse(placementNode.Attributes.GetNamedItem("columns").InnerText);
+				coversColumns = Int32.Parse(placementNode.Attributes.GetNamedItem("columns").InnerText);
 
-				filmstripViewSpacing = Single.Parse(placementNode.Attributes.GetNamedItem("spacing").InnerText, global::System.Globalization.NumberFormatInfo.InvariantInfo);
+				coversViewSpacing = Single.Parse(placementNode.Attributes.GetNamedItem("spacing").InnerText, global::System.Globalization.NumberFormatInfo.InvariantInfo);
 			}
 
 			clickableRegions = new Hashtable();
@@ -1212,10 +1216,10 @@ namespace GBPVRX2.UiSupport
 				if (selectedIndex < filmstripViewVisibleIndex) {
 					filmstripViewVisibleIndex = selectedIndex;
 				}
-				if (selectedIndex >= filmstripViewVisibleIndex + filmstripColumns) {
-					filmstripViewVisibleIndex = selectedIndex-(filmstripColumns-1);
+				if (selectedIndex >= filmstripViewVisibleIndex + coversColumns) {
+					filmstripViewVisibleIndex = selectedIndex-(coversColumns-1);
 				}
-				int visibleToIndex = filmstripViewVisibleIndex + filmstripColumns;
+				int visibleToIndex = filmstripViewVisibleIndex + coversColumns;
 				if (visibleToIndex > itemCount) {
 					visibleToIndex = itemCount;
 				}
@@ -1231,7 +1235,7 @@ namespace GBPVRX2.UiSupport
 					args = container.properties;
 				}
 
-				x = filmstripViewLocation.X;
+				x = coversViewLocation.X;
 
 				for (int index = filmstripViewVisibleIndex; index < visibleToIndex; index++) {
 					int listIndex = index;
@@ -1282,8 +1286,8 @@ namespace GBPVRX2.UiSupport
 					string hashCode = GetHashString(args1,selected); // http://msdn2.microsoft.com/en-us/library/system.object.gethashcode.aspx
 
 					
-					float fx = filmstripViewLocation.X;
-					float fy = filmstripViewLocation.Y;
+					float fx = coversViewLocation.X;
+					float fy = coversViewLocation.Y;
 					SizeF size = skinHelper2.getPlacementRect("CoversView").Size;
 
 					GBPVRUiElement cachedImage = null;
@@ -1334,7 +1338,7 @@ namespace GBPVRX2.UiSupport
 
 					clickableRegions.Add(cachedImage.rect, listIndex);
 
-					x += filmstripViewSpacing;
+					x += coversViewSpacing;
 
 					listIndex++;
 					if (listIndex == itemCount) break;
