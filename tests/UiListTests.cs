@@ -338,6 +338,11 @@ namespace Tests {
 			Assert.Equal("E9", Name(list.getSelectedItem()));
 			list.setViewMode(MODE_LIST);
 			Assert.Equal(MODE_MMC_BUTTONS, list.getViewMode());
+			UiList empty = MakeList(screen, 0, 0, MODE_LIST);
+			empty.setMMCMode(true);
+			empty.GetRenderList();
+			empty.suggestSelectionIndex(0);
+			Assert.Equal(0, empty.getSelectedItemIndex());
 		}
 
 		[Fact]

@@ -336,6 +336,7 @@ namespace GBPVRX2.UiSupport
 				else if (lastNoItemMessage != noItemsMessage) {
 					Graphics g = Graphics.FromImage(noItemsElement.image);
 					g.Clear(System.Drawing.Color.Transparent);
+					g.Dispose();
 					skinHelper2.getNamedImage(noItemsElement.image, "NoItemsMessage", args1);
 					noItemsElement.forceRefresh = true;
 				}
@@ -445,6 +446,7 @@ namespace GBPVRX2.UiSupport
 							else {
 								Graphics g = Graphics.FromImage(cachedImage.image);
 								g.Clear(System.Drawing.Color.Transparent);
+								g.Dispose();
 								Logger.Verbose("Redrawing image....");
 								skinHelper2.getNamedImage(cachedImage.image,imageName,args1);
 								
@@ -549,9 +551,9 @@ namespace GBPVRX2.UiSupport
 						}
 						break;
 					case ViewMode.MODE_MMC_BUTTONS:
-						if (!initialisedMMCView) return;
+						if (!initialisedMMCView || selectedIndex < 0) return;
 						// MMC pages hold ten entries, so the page start is the multiple of ten
-						// that contains the index.
+						// that contains the index. An empty list keeps its page and slot.
 						if (selectedIndex >= mmcViewVisibleIndex + 10 || selectedIndex < mmcViewVisibleIndex) {
 							mmcViewVisibleIndex = 0;
 							while (selectedIndex >= mmcViewVisibleIndex + 10 || selectedIndex < mmcViewVisibleIndex) {
@@ -622,6 +624,7 @@ namespace GBPVRX2.UiSupport
 				else if (lastNoItemMessage != noItemsMessage) {
 					Graphics g = Graphics.FromImage(noItemsElement.image);
 					g.Clear(System.Drawing.Color.Transparent);
+					g.Dispose();
 					skinHelper2.getNamedImage(noItemsElement.image, "NoItemsMessage", args1);
 					noItemsElement.forceRefresh = true;
 				}
@@ -726,6 +729,7 @@ namespace GBPVRX2.UiSupport
 							else {
 								Graphics g = Graphics.FromImage(cachedImage.image);
 								g.Clear(System.Drawing.Color.Transparent);
+								g.Dispose();
 								Logger.Verbose("Redrawing image....");
 								skinHelper2.getNamedImage(cachedImage.image,imageName,args1);
 								
@@ -804,6 +808,7 @@ namespace GBPVRX2.UiSupport
 				else if (lastNoItemMessage != noItemsMessage) {
 					Graphics g = Graphics.FromImage(noItemsElement.image);
 					g.Clear(System.Drawing.Color.Transparent);
+					g.Dispose();
 					skinHelper2.getNamedImage(noItemsElement.image, "NoItemsMessage", args1);
 					noItemsElement.forceRefresh = true;
 				}
@@ -897,6 +902,7 @@ namespace GBPVRX2.UiSupport
 							else {
 								Graphics g = Graphics.FromImage(cachedImage.image);
 								g.Clear(System.Drawing.Color.Transparent);
+								g.Dispose();
 								Logger.Verbose("Redrawing image....");
 								skinHelper2.getNamedImage(cachedImage.image,imageName,args1);
 								
@@ -991,6 +997,7 @@ namespace GBPVRX2.UiSupport
 				else if (lastNoItemMessage != noItemsMessage) {
 					Graphics g = Graphics.FromImage(noItemsElement.image);
 					g.Clear(System.Drawing.Color.Transparent);
+					g.Dispose();
 					skinHelper2.getNamedImage(noItemsElement.image, "NoItemsMessage", args1);
 					noItemsElement.forceRefresh = true;
 				}
@@ -1034,6 +1041,7 @@ namespace GBPVRX2.UiSupport
 						lastFilmstripPreviewImageHash = newHash;
 						Graphics g = Graphics.FromImage(filmstripPreviewElement.image);
 						g.Clear(System.Drawing.Color.Transparent);
+						g.Dispose();
 						skinHelper2.getNamedImage(filmstripPreviewElement.image, "FilmstripSelectedPreview", args);
 						filmstripPreviewElement.forceRefresh = true;
 					}
@@ -1123,6 +1131,7 @@ namespace GBPVRX2.UiSupport
 							else {
 								Graphics g = Graphics.FromImage(cachedImage.image);
 								g.Clear(System.Drawing.Color.Transparent);
+								g.Dispose();
 								Logger.Verbose("Redrawing image....");
 								skinHelper2.getNamedImage(cachedImage.image,imageName,args1);
 								
@@ -1206,6 +1215,7 @@ namespace GBPVRX2.UiSupport
 				else if (lastNoItemMessage != noItemsMessage) {
 					Graphics g = Graphics.FromImage(noItemsElement.image);
 					g.Clear(System.Drawing.Color.Transparent);
+					g.Dispose();
 					skinHelper2.getNamedImage(noItemsElement.image, "NoItemsMessage", args1);
 					noItemsElement.forceRefresh = true;
 				}
@@ -1316,6 +1326,7 @@ namespace GBPVRX2.UiSupport
 							else {
 								Graphics g = Graphics.FromImage(cachedImage.image);
 								g.Clear(System.Drawing.Color.Transparent);
+								g.Dispose();
 								Logger.Verbose("Redrawing image....");
 								skinHelper2.getNamedImage(cachedImage.image,imageName,args1);
 								
@@ -1504,6 +1515,7 @@ namespace GBPVRX2.UiSupport
 					GBPVRUiElement buttonToReDraw = (GBPVRUiElement)inactiveButtonElements[count];
 					Graphics g = Graphics.FromImage(buttonToReDraw.image);
 					g.Clear(System.Drawing.Color.Transparent);
+					g.Dispose();
 					skinHelper2.getNamedImage(buttonToReDraw.image, "MMCButtonNormal", args);
 					buttonToReDraw.forceRefresh = true;
 					inactiveButtonHash[count] = hashCode;
@@ -1518,6 +1530,7 @@ namespace GBPVRX2.UiSupport
 						selectedButtonHash = hashCode;
 						Graphics g = Graphics.FromImage(selectedButtonElement.image);
 						g.Clear(System.Drawing.Color.Transparent);
+						g.Dispose();
 						skinHelper2.getNamedImage(selectedButtonElement.image, "MMCButtonSelected", args);
 						selectedButtonElement.forceRefresh = true;
 					}
@@ -1579,6 +1592,7 @@ namespace GBPVRX2.UiSupport
 					if (lastItemPosHash != s) {
 						Graphics g = Graphics.FromImage(itemPosElement.image);
 						g.Clear(System.Drawing.Color.Transparent);
+						g.Dispose();
 						lastItemPosHash = s;
 						Hashtable args1 = new Hashtable();
 						args1["@positionText"] = s;
@@ -2373,6 +2387,9 @@ namespace GBPVRX2.UiSupport
 			}
 			if (itemPosElement != null) {
 				elements.Add(itemPosElement);
+			}
+			if (filmstripPreviewElement != null) {
+				elements.Add(filmstripPreviewElement);
 			}
 			if (scrollUpElement != null) {
 				elements.Add(scrollUpElement);
