@@ -202,9 +202,9 @@ namespace GBPVRX2.UiSupport
 				}
 				object o_mod = null;
 				if (index < containerList.Count) {
-					o_mod = containerList[(int)index];
+					o_mod = containerList[index];
 				} else if (index - containerList.Count < itemList.Count) {
-					o_mod = itemList[(int)(index- containerList.Count)];
+					o_mod = itemList[index- containerList.Count];
 				}
 				if (o_mod != null) return o_mod;
 			}
@@ -213,10 +213,10 @@ namespace GBPVRX2.UiSupport
 			// The list must not be empty here. With no entries selectedIndex is 0 or -1, and the
 			// itemList lookup throws.
 			if (selectedIndex < containerList.Count) {
-				o = containerList[(int)selectedIndex];
+				o = containerList[selectedIndex];
 			}
 			else {
-				o = itemList[(int)(selectedIndex-containerList.Count)];
+				o = itemList[selectedIndex-containerList.Count];
 			}
 			return o;
 		}
@@ -249,10 +249,10 @@ namespace GBPVRX2.UiSupport
 			if (callback is CommandCallback2) {
 				if (selectedIndex >= 0 && selectedIndex < containerList.Count + itemList.Count) {
 					if (selectedIndex < containerList.Count) {
-						selectedObject = containerList[(int)selectedIndex];
+						selectedObject = containerList[selectedIndex];
 					}
 					else {
-						selectedObject = itemList[(int)(selectedIndex-containerList.Count)];
+						selectedObject = itemList[selectedIndex-containerList.Count];
 					}
 					((CommandCallback2)callback).SelectedItem(selectedObject);
 				}
@@ -302,12 +302,12 @@ namespace GBPVRX2.UiSupport
 				XmlNode placementNode = skinDocument.SelectSingleNode(placementName);
 
 				string location = placementNode.Attributes.GetNamedItem("loc").InnerText;
-				float x = Single.Parse(location.Substring(0, location.IndexOf(",")).Trim(),global::System.Globalization.NumberFormatInfo.InvariantInfo);
-				float y = Single.Parse(location.Substring(location.IndexOf(",")+1).Trim(),global::System.Globalization.NumberFormatInfo.InvariantInfo);
+				float x = Single.Parse(location.Substring(0, location.IndexOf(",")).Trim(),System.Globalization.NumberFormatInfo.InvariantInfo);
+				float y = Single.Parse(location.Substring(location.IndexOf(",")+1).Trim(),System.Globalization.NumberFormatInfo.InvariantInfo);
 				listViewLocation = new PointF(x, y);
-				listViewSpacing = Single.Parse(placementNode.Attributes.GetNamedItem("spacing").InnerText, global::System.Globalization.NumberFormatInfo.InvariantInfo);
+				listViewSpacing = Single.Parse(placementNode.Attributes.GetNamedItem("spacing").InnerText, System.Globalization.NumberFormatInfo.InvariantInfo);
 			
-				listViewRows = Int32.Parse(placementNode.Attributes.GetNamedItem("rows").InnerText, global::System.Globalization.NumberFormatInfo.InvariantInfo);
+				listViewRows = Int32.Parse(placementNode.Attributes.GetNamedItem("rows").InnerText, System.Globalization.NumberFormatInfo.InvariantInfo);
 			}
 
 			// The click map is rebuilt on every render. Clicks are therefore always tested against
@@ -595,12 +595,12 @@ namespace GBPVRX2.UiSupport
 				XmlNode placementNode = skinDocument.SelectSingleNode(placementName);
 
 				string location = placementNode.Attributes.GetNamedItem("loc").InnerText;
-				float x = Single.Parse(location.Substring(0, location.IndexOf(",")).Trim(),global::System.Globalization.NumberFormatInfo.InvariantInfo);
-				float y = Single.Parse(location.Substring(location.IndexOf(",")+1).Trim(),global::System.Globalization.NumberFormatInfo.InvariantInfo);
+				float x = Single.Parse(location.Substring(0, location.IndexOf(",")).Trim(),System.Globalization.NumberFormatInfo.InvariantInfo);
+				float y = Single.Parse(location.Substring(location.IndexOf(",")+1).Trim(),System.Globalization.NumberFormatInfo.InvariantInfo);
 				detailsViewLocation = new PointF(x, y);
-				detailsViewSpacing = Single.Parse(placementNode.Attributes.GetNamedItem("spacing").InnerText, global::System.Globalization.NumberFormatInfo.InvariantInfo);
+				detailsViewSpacing = Single.Parse(placementNode.Attributes.GetNamedItem("spacing").InnerText, System.Globalization.NumberFormatInfo.InvariantInfo);
 			
-				detailsViewRows = Int32.Parse(placementNode.Attributes.GetNamedItem("rows").InnerText, global::System.Globalization.NumberFormatInfo.InvariantInfo);
+				detailsViewRows = Int32.Parse(placementNode.Attributes.GetNamedItem("rows").InnerText, System.Globalization.NumberFormatInfo.InvariantInfo);
 			}
 
 			clickableRegions = new Hashtable();
@@ -775,16 +775,16 @@ namespace GBPVRX2.UiSupport
 				XmlNode placementNode = skinDocument.SelectSingleNode(placementName);
 
 				string location = placementNode.Attributes.GetNamedItem("loc").InnerText;
-				float x = Single.Parse(location.Substring(0, location.IndexOf(",")).Trim(),global::System.Globalization.NumberFormatInfo.InvariantInfo);
-				float y = Single.Parse(location.Substring(location.IndexOf(",")+1).Trim(),global::System.Globalization.NumberFormatInfo.InvariantInfo);
+				float x = Single.Parse(location.Substring(0, location.IndexOf(",")).Trim(),System.Globalization.NumberFormatInfo.InvariantInfo);
+				float y = Single.Parse(location.Substring(location.IndexOf(",")+1).Trim(),System.Globalization.NumberFormatInfo.InvariantInfo);
 				iconViewLocation = new PointF(x, y);
 
 				iconViewRows = Int32.Parse(placementNode.Attributes.GetNamedItem("rows").InnerText);
 				
 				iconViewColumns = Int32.Parse(placementNode.Attributes.GetNamedItem("columns").InnerText);
 
-				iconViewHorizontalSpacing = Single.Parse(placementNode.Attributes.GetNamedItem("horizontalSpacing").InnerText, global::System.Globalization.NumberFormatInfo.InvariantInfo);
-				iconViewVerticalSpacing = Single.Parse(placementNode.Attributes.GetNamedItem("verticalSpacing").InnerText, global::System.Globalization.NumberFormatInfo.InvariantInfo);
+				iconViewHorizontalSpacing = Single.Parse(placementNode.Attributes.GetNamedItem("horizontalSpacing").InnerText, System.Globalization.NumberFormatInfo.InvariantInfo);
+				iconViewVerticalSpacing = Single.Parse(placementNode.Attributes.GetNamedItem("verticalSpacing").InnerText, System.Globalization.NumberFormatInfo.InvariantInfo);
 			}
 
 			clickableRegions = new Hashtable();
@@ -824,10 +824,10 @@ namespace GBPVRX2.UiSupport
         		while (row < iconViewRows && index < containerList.Count + itemList.Count) {
 					object o;
 					if (index < containerList.Count) {
-						o = containerList[(int)index];
+						o = containerList[index];
 					}
 					else {
-						o = itemList[(int)(index-containerList.Count)];
+						o = itemList[index-containerList.Count];
 					}
 					bool selected = false;
 					// This works out to the same value as index, so it marks the cell that holds
@@ -966,13 +966,13 @@ namespace GBPVRX2.UiSupport
 				XmlNode placementNode = skinDocument.SelectSingleNode(placementName);
 
 				string location = placementNode.Attributes.GetNamedItem("loc").InnerText;
-				float x = Single.Parse(location.Substring(0, location.IndexOf(",")).Trim(),global::System.Globalization.NumberFormatInfo.InvariantInfo);
-				float y = Single.Parse(location.Substring(location.IndexOf(",")+1).Trim(),global::System.Globalization.NumberFormatInfo.InvariantInfo);
+				float x = Single.Parse(location.Substring(0, location.IndexOf(",")).Trim(),System.Globalization.NumberFormatInfo.InvariantInfo);
+				float y = Single.Parse(location.Substring(location.IndexOf(",")+1).Trim(),System.Globalization.NumberFormatInfo.InvariantInfo);
 				filmstripViewLocation = new PointF(x, y);
 				
 				filmstripColumns = Int32.Parse(placementNode.Attributes.GetNamedItem("columns").InnerText);
 
-				filmstripViewSpacing = Single.Parse(placementNode.Attributes.GetNamedItem("spacing").InnerText, global::System.Globalization.NumberFormatInfo.InvariantInfo);
+				filmstripViewSpacing = Single.Parse(placementNode.Attributes.GetNamedItem("spacing").InnerText, System.Globalization.NumberFormatInfo.InvariantInfo);
 			}
 
 			clickableRegions = new Hashtable();
@@ -1021,11 +1021,11 @@ namespace GBPVRX2.UiSupport
 				// The large preview always shows the selected entry.
 				Hashtable args;
 				if (selectedIndex >= containerList.Count) {
-					Item item = (Item)itemList[(int)(selectedIndex-containerList.Count)];
+					Item item = (Item)itemList[selectedIndex-containerList.Count];
 					args = item.properties;
 				}
 				else {
-					Container container = (Container)containerList[(int)selectedIndex];
+					Container container = (Container)containerList[selectedIndex];
 					args = container.properties;
 				}
 				if (filmstripPreviewElement == null) {
@@ -1101,7 +1101,6 @@ namespace GBPVRX2.UiSupport
 					string hashCode = GetHashString(args1,selected); // http://msdn2.microsoft.com/en-us/library/system.object.gethashcode.aspx
 
 					
-					float fx = filmstripViewLocation.X;
 					float fy = filmstripViewLocation.Y;
 					SizeF size = skinHelper2.getPlacementRect("FilmstripView").Size;
 
@@ -1184,13 +1183,13 @@ namespace GBPVRX2.UiSupport
 				placementNode = skinDocument.SelectSingleNode(placementName);
 
 				location = placementNode.Attributes.GetNamedItem("loc").InnerText;
-				x = Single.Parse(location.Substring(0, location.IndexOf(",")).Trim(),global::System.Globalization.NumberFormatInfo.InvariantInfo);
-				y = Single.Parse(location.Substring(location.IndexOf(",")+1).Trim(),global::System.Globalization.NumberFormatInfo.InvariantInfo);
+				x = Single.Parse(location.Substring(0, location.IndexOf(",")).Trim(),System.Globalization.NumberFormatInfo.InvariantInfo);
+				y = Single.Parse(location.Substring(location.IndexOf(",")+1).Trim(),System.Globalization.NumberFormatInfo.InvariantInfo);
 				coversViewLocation = new PointF(x, y);
 				
 				coversColumns = Int32.Parse(placementNode.Attributes.GetNamedItem("columns").InnerText);
 
-				coversViewSpacing = Single.Parse(placementNode.Attributes.GetNamedItem("spacing").InnerText, global::System.Globalization.NumberFormatInfo.InvariantInfo);
+				coversViewSpacing = Single.Parse(placementNode.Attributes.GetNamedItem("spacing").InnerText, System.Globalization.NumberFormatInfo.InvariantInfo);
 			}
 
 			clickableRegions = new Hashtable();
@@ -1237,11 +1236,11 @@ namespace GBPVRX2.UiSupport
 				// args is looked up here but not used below.
 				Hashtable args;
 				if (selectedIndex >= containerList.Count) {
-					Item item = (Item)itemList[(int)(selectedIndex-containerList.Count)];
+					Item item = (Item)itemList[selectedIndex-containerList.Count];
 					args = item.properties;
 				}
 				else {
-					Container container = (Container)containerList[(int)selectedIndex];
+					Container container = (Container)containerList[selectedIndex];
 					args = container.properties;
 				}
 
@@ -1296,7 +1295,6 @@ namespace GBPVRX2.UiSupport
 					string hashCode = GetHashString(args1,selected); // http://msdn2.microsoft.com/en-us/library/system.object.gethashcode.aspx
 
 					
-					float fx = coversViewLocation.X;
 					float fy = coversViewLocation.Y;
 					SizeF size = skinHelper2.getPlacementRect("CoversView").Size;
 
@@ -1381,15 +1379,15 @@ namespace GBPVRX2.UiSupport
 				SizeF buttonSize = skinHelper2.getNamedImageRelativeSize("MMCButtonNormal");
 				buttonOrigin = skinHelper2.getPlacementPos("MMCButtonOrigin");
 				XmlNode buttonOriginNode = skinHelper2.getPlacementNode("MMCButtonOrigin");
-				buttonXOffset = Single.Parse(buttonOriginNode.Attributes.GetNamedItem("offsetX").InnerText, global::System.Globalization.NumberFormatInfo.InvariantInfo);
-				buttonYOffset = Single.Parse(buttonOriginNode.Attributes.GetNamedItem("offsetY").InnerText, global::System.Globalization.NumberFormatInfo.InvariantInfo);
+				buttonXOffset = Single.Parse(buttonOriginNode.Attributes.GetNamedItem("offsetX").InnerText, System.Globalization.NumberFormatInfo.InvariantInfo);
+				buttonYOffset = Single.Parse(buttonOriginNode.Attributes.GetNamedItem("offsetY").InnerText, System.Globalization.NumberFormatInfo.InvariantInfo);
 				inactiveButtonElements = new ArrayList();
 				inactiveButtonHash = new ArrayList();
 				// Slot i sits in row i/3 and column i%3. For example, slot 10 is row 3, column 1.
 				// The names x and y here hold the row and the column.
 				for (int i = 0; i < 12; i++) {
-					int x = (int)(i/3);
-					int y = (int)(i%3);
+					int x = i/3;
+					int y = i%3;
 					
 					Hashtable args1 = new Hashtable();
 					inactiveButtonElements.Add(new GBPVRUiElement("MMC Button"+i, new RectangleF(buttonOrigin.X + y*buttonXOffset, buttonOrigin.Y + x*buttonYOffset, buttonSize.Width,buttonSize.Height), skinHelper2.getNamedImage("MMCButtonNormal", args1)));
@@ -2113,9 +2111,9 @@ namespace GBPVRX2.UiSupport
 
 						object o_mod = null;
 						if (i < containerList.Count) {
-							o_mod = containerList[(int)i];
+							o_mod = containerList[i];
 						} else if (i - containerList.Count < itemList.Count) {
-							o_mod = itemList[(int)(i- containerList.Count)];
+							o_mod = itemList[i- containerList.Count];
 						}
 						if (o_mod != null) {
 							selectedObject = o_mod;
@@ -2196,10 +2194,10 @@ namespace GBPVRX2.UiSupport
 				if (callback is CommandCallback2) {
 					if (selectedIndex >= 0 && selectedIndex < containerList.Count + itemList.Count) {
 						if (selectedIndex < containerList.Count) {
-							selectedObject = containerList[(int)selectedIndex];
+							selectedObject = containerList[selectedIndex];
 						}
 						else {
-							selectedObject = itemList[(int)(selectedIndex-containerList.Count)];
+							selectedObject = itemList[selectedIndex-containerList.Count];
 						}
 						((CommandCallback2)callback).SelectedItem(selectedObject);
 					}
@@ -2213,10 +2211,10 @@ namespace GBPVRX2.UiSupport
 					case Keys.Enter:
 						if (selectedIndex >= 0 && selectedIndex < containerList.Count + itemList.Count) {
 							if (selectedIndex < containerList.Count) {
-								selectedObject = containerList[(int)selectedIndex];
+								selectedObject = containerList[selectedIndex];
 							}
 							else {
-								selectedObject = itemList[(int)(selectedIndex-containerList.Count)];
+								selectedObject = itemList[selectedIndex-containerList.Count];
 							}
 							callback.ActivateItem(selectedObject);
 						}
@@ -2256,9 +2254,9 @@ namespace GBPVRX2.UiSupport
 						}
 						object o = null;
 						if (i < containerList.Count) {
-							o = containerList[(int)i];
+							o = containerList[i];
 						} else if (i - containerList.Count < itemList.Count) {
-							o = itemList[(int)(i- containerList.Count)];
+							o = itemList[i- containerList.Count];
 						}
 						if (o != null) {
 							selectedObject = o;
@@ -2305,10 +2303,10 @@ namespace GBPVRX2.UiSupport
 				if (callback is CommandCallback2) {
 					if (selectedIndex >= 0 && selectedIndex < containerList.Count + itemList.Count) {
 						if (selectedIndex < containerList.Count) {
-							selectedObject = containerList[(int)selectedIndex];
+							selectedObject = containerList[selectedIndex];
 						}
 						else {
-							selectedObject = itemList[(int)(selectedIndex-containerList.Count)];
+							selectedObject = itemList[selectedIndex-containerList.Count];
 						}
 						((CommandCallback2)callback).SelectedItem(selectedObject);
 					}
@@ -2333,10 +2331,10 @@ namespace GBPVRX2.UiSupport
 					location.Y >= rectangle.Y && location.Y <= rectangle.Y + rectangle.Height) {
 					if (selectedIndex >= 0 && selectedIndex < containerList.Count + itemList.Count) {
 						if (selectedIndex < containerList.Count) {
-							selectedObject = containerList[(int)selectedIndex];
+							selectedObject = containerList[selectedIndex];
 						}
 						else {
-							selectedObject = itemList[(int)(selectedIndex-containerList.Count)];
+							selectedObject = itemList[selectedIndex-containerList.Count];
 						}
 
 						if (callback != null) {
