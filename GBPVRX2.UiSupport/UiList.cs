@@ -200,13 +200,13 @@ namespace GBPVRX2.UiSupport
 				if (mmcViewScreenIndex == 10) {
 					index = mmcViewVisibleIndex + 9;
 				}
-				object o_mod = null;
+				object slotObject = null;
 				if (index < containerList.Count) {
-					o_mod = containerList[index];
+					slotObject = containerList[index];
 				} else if (index - containerList.Count < itemList.Count) {
-					o_mod = itemList[index- containerList.Count];
+					slotObject = itemList[index- containerList.Count];
 				}
-				if (o_mod != null) return o_mod;
+				if (slotObject != null) return slotObject;
 			}
 
 			object o = null;
@@ -1384,13 +1384,12 @@ namespace GBPVRX2.UiSupport
 				inactiveButtonElements = new ArrayList();
 				inactiveButtonHash = new ArrayList();
 				// Slot i sits in row i/3 and column i%3. For example, slot 10 is row 3, column 1.
-				// The names x and y here hold the row and the column.
 				for (int i = 0; i < 12; i++) {
-					int x = i/3;
-					int y = i%3;
+					int row = i/3;
+					int column = i%3;
 					
 					Hashtable args1 = new Hashtable();
-					inactiveButtonElements.Add(new GBPVRUiElement("MMC Button"+i, new RectangleF(buttonOrigin.X + y*buttonXOffset, buttonOrigin.Y + x*buttonYOffset, buttonSize.Width,buttonSize.Height), skinHelper2.getNamedImage("MMCButtonNormal", args1)));
+					inactiveButtonElements.Add(new GBPVRUiElement("MMC Button"+i, new RectangleF(buttonOrigin.X + column*buttonXOffset, buttonOrigin.Y + row*buttonYOffset, buttonSize.Width,buttonSize.Height), skinHelper2.getNamedImage("MMCButtonNormal", args1)));
 					
 					// An empty hash forces every button to be drawn on the first render.
 					inactiveButtonHash.Add("");
@@ -2040,7 +2039,7 @@ namespace GBPVRX2.UiSupport
 						// D1 has KeyValue 49, which gives slot 0, and D9 gives slot 8. D0 (48)
 						// gives -1 + 11 = 10, the "0" button. A digit both highlights the slot and
 						// activates its entry, if there is one.
-						int value = e.KeyValue-48-1;
+						int value = e.KeyValue-(int)Keys.D0-1;
 						if (e.KeyCode == Keys.D0) {
 							value +=11; // e.g. 10-1 should be 10
 						}
@@ -2109,15 +2108,15 @@ namespace GBPVRX2.UiSupport
 							i = mmcViewVisibleIndex + 9;
 						}
 
-						object o_mod = null;
+						object slotObject = null;
 						if (i < containerList.Count) {
-							o_mod = containerList[i];
+							slotObject = containerList[i];
 						} else if (i - containerList.Count < itemList.Count) {
-							o_mod = itemList[i- containerList.Count];
+							slotObject = itemList[i- containerList.Count];
 						}
-						if (o_mod != null) {
-							selectedObject = o_mod;
-							callback.ActivateItem(o_mod);
+						if (slotObject != null) {
+							selectedObject = slotObject;
+							callback.ActivateItem(slotObject);
 						}
 						break;
 					case Keys.End:
