@@ -9,7 +9,7 @@ namespace NativeUtilities
 {
     public class USBUIRTHelper
     {
-        private static unsafe void* handle = ((void*)0);
+        private static unsafe void* handle = null;
 
         public void CancelLearnKey()
         {
